@@ -271,6 +271,7 @@ namespace UpgradeWizard
         {
             _progressBar.Value = e.ProgressPercentage;
             _productModelLabel.Text = _context.ProductName;
+            _networkAddressLabel.Text = _context.UnitiIPString;
         }
 
         private void Page3Setup_WizardBack(object sender, WizardPageEventArgs e)

@@ -410,6 +410,13 @@ namespace UpgradeWizard
 				return;
 			}
 
+			// do we need to upload the CD? its page goes on to the DSP or the streamer
+			if (_context.FirmwareFileCD != null)
+			{
+				e.NewPage			= typeof(Page5yUpgradeCD).Name;
+				return;
+			}
+
 			// do we need to upload the DSP bootloader?
 			if (!_skipDSPBootloader && (_context.FirmwareFileDSPBootloader != null))
 			{

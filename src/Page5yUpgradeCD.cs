@@ -92,10 +92,12 @@ internal class Page5yUpgradeCD : AbortableWizardPage
         Regex[] PIC_QUIT_OUTCOME = new[] { new Regex(@"^#CD5i h \xff*$") };
 
         _context.ComPort.MyWriteLine("*NVM PIC_DNLD NEW " + _context.RawProductName + "\r");
+        // The unit acknowledges the command, then the PIC says whether it is ready, failed or quit.
+        string? response = readComPortUntil(worker, DNLD_OK_OUTCOME, 5000) == null ? null :
+            readComPortUntil(worker, new[] { PIC_OK_OUTCOME[0], PIC_ERROR_OUTCOME[0], PIC_QUIT_OUTCOME[0] }, 5000);
+        _context.Reprogramming = response != null && PIC_OK_OUTCOME[0].IsMatch(response) ? ActionState.Success : ActionState.Failed;
         worker.ReportProgress(0);
 
-        // The result comes from the Reprogramming state in the context, not from any reply read
-        // here.
         return _context.Reprogramming == ActionState.Success;
     }
 
@@ -106,7 +108,7 @@ internal class Page5yUpgradeCD : AbortableWizardPage
         ActionState picStatus = ActionState.Pending;
 
         Thread.Sleep(5000);
-        string? line;
+        string? line = null;
         while (!worker.CancellationPending &&
             picStatus == ActionState.Pending &&
             (line = _firmwareStream!.ReadLine()) != null)
@@ -115,6 +117,23 @@ internal class Page5yUpgradeCD : AbortableWizardPage
             // The +1 avoids dividing by zero on an empty file. For example, 500 of 1000 bytes
             // gives 50000 / 1001 = 49.
             worker.ReportProgress((int)((bytesSent * 100) / (firmwareSize + 1)));
+            // The line is sent until the PIC takes it with ':'. An error, a bad byte or no answer
+            // sends it again, and a quit fails the upload.
+            PicErrorCode answer;
+            do
+            {
+                _context.ComPort.MyWriteLine(line + "\r");
+                answer = _waitForPicChar(100);
+                if (answer == PicErrorCode.PIC_QUIT)
+                {
+                    picStatus = ActionState.Failed;
+                }
+                else if (answer != PicErrorCode.PIC_OK)
+                {
+                    _context.Retries++;
+                }
+            }
+            while (!worker.CancellationPending && answer != PicErrorCode.PIC_OK && answer != PicErrorCode.PIC_QUIT && _context.Retries < 6);
             // Adds 2 for the line ending that ReadLine strips, so the count tracks the file length
             // when lines end in CR LF.
             bytesSent += line.Length + 2;
@@ -125,6 +144,12 @@ internal class Page5yUpgradeCD : AbortableWizardPage
                 _context.Retries--;
                 break;
             }
+        }
+
+        // Every line was taken once the file ran out with no failure.
+        if (picStatus == ActionState.Pending && line == null)
+        {
+            picStatus = ActionState.Success;
         }
 
         // Only a successful upload reports 100. Otherwise the last fraction is kept.
@@ -243,7 +268,7 @@ internal class Page5yUpgradeCD : AbortableWizardPage
     /// Reads one reply byte from the port. 0xff is treated as idle filler and skipped, with a 50 ms
     /// pause after each.
     /// </summary>
-    private PicErrorCode _waitForPicChar(uint retries)
+    private PicErrorCode _waitForPicChar(int retries)
     {
         PicErrorCode state;
         int ch = -1;
@@ -318,7 +343,7 @@ internal class Page5yUpgradeCD : AbortableWizardPage
 
     private void InitializeComponent()
     {
-        ComponentResourceManager resources = new ComponentResourceManager(typeof(Page5UpgradeARM));
+        ComponentResourceManager resources = new ComponentResourceManager(typeof(Page5yUpgradeCD));
         _uploadingLabel = new Label();
         _reprogrammingLabel = new Label();
         label3 = new Label();
@@ -396,7 +421,7 @@ internal class Page5yUpgradeCD : AbortableWizardPage
         resources.ApplyResources(label8, "label8");
         label8.Name = "label8";
         //
-        // Page5UpgradeARM
+        // Page5yUpgradeCD
         //
         Controls.Add(_retriesLabel);
         Controls.Add(_linesSentLabel);
@@ -410,7 +435,7 @@ internal class Page5yUpgradeCD : AbortableWizardPage
         Controls.Add(_reprogrammingLabel);
         Controls.Add(label3);
         Controls.Add(label2);
-        Name = "Page5UpgradeARM";
+        Name = "Page5yUpgradeCD";
         resources.ApplyResources(this, "$this");
         SetActive += new CancelEventHandler(Page5yUpgradeCD_SetActive);
         WizardNext += new WizardPageEventHandler(Page5yUpgradeCD_WizardNext);

@@ -126,6 +126,8 @@ internal class Page5ycUpgradeCD : AbortableWizardPage
         Controls.Add(label1);
         Name = "Page5ycUpgradeCD";
         resources.ApplyResources(this, "$this");
+        SetActive += new CancelEventHandler(Page5ycUpgradeCD_SetActive);
+        WizardRetry += new WizardPageEventHandler(Page5ycUpgradeCD_WizardRetry);
         Controls.SetChildIndex(label1, 0);
         Controls.SetChildIndex(Banner, 0);
         Controls.SetChildIndex(_firmwareFileLabel, 0);

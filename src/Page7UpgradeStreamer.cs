@@ -11,7 +11,6 @@ using UpgradeWizard.Properties;
 using System.Net.Cache;
 using System.Diagnostics;
 using Wizard.UI;
-using Range = IOWrapper.Range;
 
 namespace UpgradeWizard
 {
@@ -167,7 +166,7 @@ namespace UpgradeWizard
 			Regex pingError = new Regex(@"^#NVM ERROR: ");
 			Regex getIP = new Regex(@"^#NVM GETIP[ ]+([^ ]+)");
 			Regex[] matches = { getIP, pingError };
-			SerialPortReader reader		= _context.ComPort;
+			MySerialPort reader		= _context.ComPort;
 			string result				= null;
 
 			_currentAction = Resources.StreamerFindingIP;
@@ -281,7 +280,7 @@ namespace UpgradeWizard
 			Regex pingFail = new Regex(@"^#NVM ERROR: ");
 			Regex getSEDMPType = new Regex(@"^#NVM GETSEDMPTYPE[ ]+([^ ]+)");
 			Regex[] matches = { getSEDMPType, pingFail };
-			SerialPortReader reader				= _context.ComPort;
+			MySerialPort reader				= _context.ComPort;
 			uint attempts						= 0;
 		
 			_currentAction = Resources.StreamerGetType;

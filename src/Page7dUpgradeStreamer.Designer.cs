@@ -62,6 +62,7 @@ namespace UpgradeWizard
       resources.ApplyResources(this, "$this");
       SetActive += Page7dUpgradeStreamer_SetActive;
       WizardRetry += Page7dUpgradeStreamer_WizardRetry;
+      WizardNext += Page7dUpgradeStreamer_WizardRetry;
       Controls.SetChildIndex(label1, 0);
       Controls.SetChildIndex(Banner, 0);
       Controls.SetChildIndex(label3, 0);

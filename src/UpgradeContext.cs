@@ -6,8 +6,8 @@ using System.Text.RegularExpressions;
 
 using UpgradeWizard.Properties;
 
-using WizardUI;
-using WizardUI.Controls;
+using Wizard.UI;
+using Wizard.Controls;
 
 namespace UpgradeWizard
 {

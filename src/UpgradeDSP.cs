@@ -120,7 +120,7 @@ namespace UpgradeWizard
             {
 				new Regex(".*"),
             };
-            ComPortCtrl port = _context.ComPort;
+            MySerialPort port = _context.ComPort;
             string product = _context.RawProductName;
             string version = _context.FirmwareVersion;
 
@@ -182,7 +182,7 @@ namespace UpgradeWizard
                 commitCodeResponse,
 				failResponse
             };
-            ComPortCtrl port = _context.ComPort;
+            MySerialPort port = _context.ComPort;
 
             long totalBytesSent = 0;
             ActionState uploadSuccess = ActionState.Pending;
