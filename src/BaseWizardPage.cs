@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Windows.Forms;
 using UpgradeWizard.Properties;
 using Wizard.UI;
@@ -48,6 +49,13 @@ namespace UpgradeWizard
                 int readTimeout = _context.ComPort.ReadTimeout;
                 try
                 {
+                    // A read is started only once data is there: a signal that interrupts a
+                    // waiting read restarts its full timeout under Mono.
+                    if (_context.ComPort.BytesToRead == 0)
+                    {
+                        Thread.Sleep(20);
+                        continue;
+                    }
                     _context.ComPort.ReadTimeout = left;
                     line = _context.ComPort.ReadLine().TrimEnd('\r');
                 }
