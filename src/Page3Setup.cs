@@ -258,9 +258,9 @@ namespace UpgradeWizard
 
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Back and Retry set _cancelled, so a worker that finishes late does not advance the
-            // wizard.
-            if (_cancelled == false && e.Cancelled == false && _context.Cancelled == false && e.Error == null)
+            // Back and Retry set _cancelled and drop _worker, so a worker that finishes late, even
+            // after the page was entered again, does not advance the wizard.
+            if (sender == _worker && _cancelled == false && e.Cancelled == false && _context.Cancelled == false && e.Error == null)
             {
                 SetWizardButtons(WizardButtons.Back | WizardButtons.Next);
                 PressButton(WizardButtons.Next);
@@ -281,8 +281,8 @@ namespace UpgradeWizard
             if (_worker != null)
             {
                 _worker.CancelAsync();
-                // The worker keeps running until it sees CancellationPending. Only _cancelled
-                // stops its completion from pressing Next.
+                // The worker keeps running until it sees CancellationPending. Only _cancelled and
+                // this dropped reference stop its completion from pressing Next.
                 _worker = null;
             }
 
@@ -395,7 +395,7 @@ namespace UpgradeWizard
                 {
                     try
                     {
-                        Ping pinger = new Ping();
+                        using Ping pinger = new Ping();
                         PingReply reply = pinger.Send(_context.UnitiIP);
 
                         _context.UnitiIPAccessible = reply.Status == IPStatus.Success;

@@ -17,6 +17,7 @@ internal class Page5zaUpgradeDSPBootloader : AbortableWizardPage
 
     private void Page5zaUpgradeDSPBootloader_SetActive(object sender, CancelEventArgs e)
     {
+        _firmwareFileLabel.Text = _context.FirmwareFileDSPBootloader?.FullName;
         SetWizardButtons(WizardButtons.Finish | WizardButtons.Retry);
     }
 

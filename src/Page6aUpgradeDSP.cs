@@ -23,6 +23,7 @@ namespace UpgradeWizard
 
     void Page6aUpgradeDSP_SetActive(object sender, CancelEventArgs e)
     {
+      _firmwareFileLabel.Text = _context.FirmwareFileDSP?.FullName;
       SetWizardButtons(WizardButtons.Abort | WizardButtons.Retry);
     }
 

@@ -240,7 +240,7 @@ namespace UpgradeWizard
 				{
 					try
 					{
-						Ping ping				= new Ping();
+						using Ping ping			= new Ping();
 						PingReply pingReply		= ping.Send(_context.UnitiIP);
 						_context.UnitiIPAccessible = (pingReply.Status == IPStatus.Success);
 						if(!_context.UnitiIPAccessible)
@@ -451,10 +451,6 @@ namespace UpgradeWizard
 					byte[] FORM_UPLOAD_FIELD			= Encoding.UTF8.GetBytes("Upload");
 					byte[] END_AREA						= Encoding.ASCII.GetBytes(END_AREA_FORMAT);
 
-					// Marked Success once the bootloader page answered, before any byte is sent;
-					// WizardNext reads this to decide on Page7b.
-					_context.Reprogramming				= ActionState.Success;
-
 					_currentAction						= Resources.StreamerUploading;
 					worker.ReportProgress(0);
 	
@@ -532,6 +528,10 @@ namespace UpgradeWizard
 						)
 					)
 					{
+						// Marked Success once the unit accepted the upload; WizardNext reads this to
+						// decide on Page7b.
+						_context.Reprogramming				= ActionState.Success;
+
 						if(!worker.CancellationPending)
 						{
 							string confirmURL;
@@ -944,7 +944,7 @@ namespace UpgradeWizard
 			{
 				try
 				{
-					// earlier attempts use a fresh request, the caller's own request is kept for the last one
+					// earlier attempts use a fresh request with the caller's Referer, the caller's own request is kept for the last one
 					HttpWebRequest attemptRequest;
 					if(attempt == retries)
 					{
@@ -955,6 +955,7 @@ namespace UpgradeWizard
 						// A fresh request per earlier attempt, as a sent HttpWebRequest cannot be
 						// sent a second time.
 						attemptRequest				= (HttpWebRequest) HttpWebRequest.Create(request.RequestUri);
+						attemptRequest.Referer		= request.Referer;
 					}
 
 					Console.WriteLine("Requesting: " + attemptRequest.RequestUri);

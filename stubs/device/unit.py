@@ -28,6 +28,7 @@ from urllib.parse import urlsplit
 
 ADDR_BYTES = {'0': 2, '1': 2, '2': 3, '3': 4, '5': 2, '6': 3, '7': 4, '8': 3, '9': 2}
 DATA_TYPES, END_TYPES = '123', '789'
+CONFIRM_PAGE = '/1000/firmware_update/bl_confirm_download.asp'
 
 
 def log(tag, text):
@@ -323,9 +324,10 @@ class Handler(BaseHTTPRequestHandler):
                 self.reply(200, 'Entering bootloader')
             elif path in ('/bl_index.asp', '/1000/bl_firmware_update.asp') and web.bootloader:
                 self.reply(200, 'Bootloader')
-            elif path == '/1000/firmware_update/bl_confirm_download.asp' and web.file is not None:
+            elif path == CONFIRM_PAGE and web.file is not None:
                 self.reply(200, 'Confirm download of %d bytes' % len(web.file))
-            elif path == '/goform/formDownloadConfirmationHandler' and web.file is not None:
+            elif (path == '/goform/formDownloadConfirmationHandler' and web.file is not None
+                  and CONFIRM_PAGE in (self.headers.get('Referer') or '')):
                 web.percent = 0
                 self.reply(302, 'Burning', '/1000/firmware_update/bl_flash_burn_status.asp')
             elif path == '/1000/firmware_update/bl_flash_burn_status.asp':
@@ -353,10 +355,12 @@ class Handler(BaseHTTPRequestHandler):
         content = find_upload(body, self.headers.get('Content-Type'))
         if content is None:
             return self.reply(400, 'No appFirmware file')
+        if 'POST' in web.args.refuse:
+            return self.reply(403, 'Forbidden')
         with web.lock:
             web.file = content
         log('*', 'received %d bytes of streamer firmware' % len(content))
-        self.reply(302, 'Uploaded', '/1000/firmware_update/bl_confirm_download.asp')
+        self.reply(302, 'Uploaded', CONFIRM_PAGE)
 
 
 def start_http(args):
@@ -379,7 +383,7 @@ def parse_args():
     p.add_argument('--out', help='folder for received images')
     p.add_argument('--restart-seconds', type=float, default=3)
     p.add_argument('--refuse', action='append', default=[], metavar='WORD',
-                   help='FW_DNLD, PIC_DNLD, STARTDSPUPGRADE, UPLOADDSPCODE or UPDATE')
+                   help='FW_DNLD, PIC_DNLD, STARTDSPUPGRADE, UPLOADDSPCODE, UPDATE or POST')
     p.add_argument('--stall-install', action='store_true', help='install never passes 40%%')
     return p.parse_args()
 

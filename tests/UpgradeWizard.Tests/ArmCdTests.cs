@@ -118,6 +118,9 @@ namespace UpgradeWizard.Tests
                 Assert.Equal("Page5ycUpgradeCD", run.WaitFor("Page5ycUpgradeCD", 90));
                 Assert.Equal("4", run.Text("Page5ycUpgradeCD", "_linesSentLabel"));
                 Assert.Equal("5", run.Text("Page5ycUpgradeCD", "_retriesLabel"));
+
+                run.Click("Retry");
+                Assert.Equal("Page5yUpgradeCD", run.WaitFor("Page5yUpgradeCD", 5));
             }
         }
 

@@ -31,6 +31,33 @@ namespace UpgradeWizard.Tests
             }
         }
 
+        [Fact]
+        public void BackAndOnAgainDuringTheScanWaitsForTheNewScan()
+        {
+            using (FirmwareFolder firmware = new FirmwareFolder())
+            using (Unit unit = new Unit("--no-getip"))
+            using (WizardRun run = new WizardRun())
+            {
+                firmware.AddVersion("UNITI", "3.1.8");
+                run.Show();
+                run.Click("Next");
+                run.WaitFor("Page2Connection", 5);
+                run.Type("Page2Connection", "_portComboBox", Unit.Port);
+                run.Click("Next");
+                Assert.Equal("Page3Setup", run.WaitFor("Page3Setup", 5));
+                // The unit's silence on GETIP keeps the scan going for a second.
+                System.Threading.Thread.Sleep(300);
+                run.Click("Back");
+                run.Click("Next");
+                Assert.Equal("Page3Setup", run.WaitFor("Page3Setup", 5));
+                while (run.Page == "Page3Setup")
+                {
+                    System.Threading.Thread.Sleep(200);
+                }
+                Assert.Equal("Page3dSetup", run.Page);
+            }
+        }
+
         [Theory]
         [InlineData("/dev/ttyNOSUCHPORT", null, "Page3eSetup")]
         [InlineData("/dev/ptmx", null, "Page3bSetup")]

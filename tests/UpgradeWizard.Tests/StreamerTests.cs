@@ -53,6 +53,7 @@ namespace UpgradeWizard.Tests
         [Theory]
         [InlineData("--sedmp SEDMP3", "Page7eUpgradeStreamer")]
         [InlineData("--refuse UPDATE", "Page7bUpgradeStreamer")]
+        [InlineData("--refuse POST", "Page7bUpgradeStreamer")]
         [InlineData("--stall-install", "Page7cUpgradeStreamer")]
         public void StreamerStepThatFailsEndsOnItsErrorPage(string unitArgs, string page)
         {
