@@ -50,11 +50,7 @@ namespace UpgradeWizard.Tests
                 run.Click("Back");
                 run.Click("Next");
                 Assert.Equal("Page3Setup", run.WaitFor("Page3Setup", 5));
-                while (run.Page == "Page3Setup")
-                {
-                    System.Threading.Thread.Sleep(200);
-                }
-                Assert.Equal("Page3dSetup", run.Page);
+                Assert.Equal("Page3dSetup", run.WaitFor("Page3dSetup"));
             }
         }
 
