@@ -48,8 +48,8 @@ namespace UpgradeWizard
             // FirmwareFileStreamer must be set before this page becomes active; its full path is
             // displayed.
             _firmwareFileLabel.Text = _context.FirmwareFileStreamer.FullName;
-            // Only Refresh and Abort are offered, so this page has no Next or Back.
-            SetWizardButtons(WizardButtons.Refresh | WizardButtons.Abort);
+            // Only Retry and Abort are offered, so this page has no Next or Back.
+            SetWizardButtons(WizardButtons.Retry | WizardButtons.Abort);
         }
 
         private void Page7cUpgradeStreamer_WizardRetry(object sender, WizardPageEventArgs e)

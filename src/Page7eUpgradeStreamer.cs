@@ -29,8 +29,8 @@ namespace UpgradeWizard
         #region Event Handlers
         private void Page7eUpgradeStreamer_SetActive(object sender, CancelEventArgs e)
         {
-            // Refresh and Abort are the only buttons, as on Page7cUpgradeStreamer.
-            SetWizardButtons(WizardButtons.Refresh | WizardButtons.Abort);
+            // Retry and Abort are the only buttons, as on Page7cUpgradeStreamer.
+            SetWizardButtons(WizardButtons.Retry | WizardButtons.Abort);
         }
 
         private void Page7eUpgradeStreamer_WizardRetry(object sender, WizardPageEventArgs e)

@@ -67,6 +67,10 @@ namespace UpgradeWizard.Tests
                 run.Jump("Page7UpgradeStreamer");
                 Assert.Equal(page, run.WaitFor(page, 240));
                 Assert.False(File.Exists(Path.Combine(unit.Out, "streamer.bcd")));
+
+                run.Click("Retry");
+                Assert.Equal("Page7UpgradeStreamer", run.WaitFor("Page7UpgradeStreamer", 5));
+                Assert.Equal(page, run.WaitFor(page, 240));
             }
         }
     }
