@@ -525,14 +525,14 @@ namespace UpgradeWizard
                   else
                   {
                      // With no .ldr files this indexing throws and the catch clears every file.
-                     bool _firmwareFile0IsBootloader = _isBootloaderFile(tempFiles[0]);
-                     bool _firmwareFile1IsBootloader = _isBootloaderFile(tempFiles[1]);
+                     bool firmwareFile0IsBootloader = _isBootloaderFile(tempFiles[0]);
+                     bool firmwareFile1IsBootloader = _isBootloaderFile(tempFiles[1]);
                      // Exactly one of the two must be a bootloader. Two bootloaders or two plain
                      // files leave both DSP files null. Only the first two files are examined,
                      // which is all the list check allows.
-                     if(_firmwareFile0IsBootloader ^ _firmwareFile1IsBootloader)
+                     if(firmwareFile0IsBootloader ^ firmwareFile1IsBootloader)
                      {
-                        if(_firmwareFile0IsBootloader)
+                        if(firmwareFile0IsBootloader)
                         {
                            _firmwareFileDSP = tempFiles[1];
                            _firmwareFileDSPBootloader = tempFiles[0];
@@ -855,8 +855,8 @@ namespace UpgradeWizard
             }
             else
             {
-               int majorVersionA, minorVersionA, direlVersionA, buildVersionA;
-               int majorVersionB, minorVersionB, direlVersionB, buildVersionB;
+               int majorVersionA, minorVersionA, patchVersionA, buildVersionA;
+               int majorVersionB, minorVersionB, patchVersionB, buildVersionB;
                // A missing build on either side, or build digits too large for an int, makes both
                // builds zero and so selects the descending branch. An explicit "(0)" is treated
                // the same way.
@@ -867,8 +867,8 @@ namespace UpgradeWizard
                }
                // The digit groups can only fail to parse on int overflow; such names fall back to
                // whole-name order.
-               if (!int.TryParse(matchA.Groups[2].Value, out majorVersionA) || !int.TryParse(matchA.Groups[3].Value, out minorVersionA) || !int.TryParse(matchA.Groups[4].Value, out direlVersionA) ||
-                  !int.TryParse(matchB.Groups[2].Value, out majorVersionB) || !int.TryParse(matchB.Groups[3].Value, out minorVersionB) || !int.TryParse(matchB.Groups[4].Value, out direlVersionB))
+               if (!int.TryParse(matchA.Groups[2].Value, out majorVersionA) || !int.TryParse(matchA.Groups[3].Value, out minorVersionA) || !int.TryParse(matchA.Groups[4].Value, out patchVersionA) ||
+                  !int.TryParse(matchB.Groups[2].Value, out majorVersionB) || !int.TryParse(matchB.Groups[3].Value, out minorVersionB) || !int.TryParse(matchB.Groups[4].Value, out patchVersionB))
                {
                   result = firmwareVersionA.Name.CompareTo(firmwareVersionB.Name);
                }
@@ -884,7 +884,7 @@ namespace UpgradeWizard
                      }
                      if (result == 0)
                      {
-                        result = direlVersionA - direlVersionB;
+                        result = patchVersionA - patchVersionB;
                      }
                   }
                   else
@@ -897,7 +897,7 @@ namespace UpgradeWizard
                      }
                      if (result == 0)
                      {
-                        result = direlVersionB - direlVersionA;
+                        result = patchVersionB - patchVersionA;
                      }
                   }
                   if(result == 0)
