@@ -167,8 +167,7 @@ internal class Page5yUpgradeCD : AbortableWizardPage
 
     private void worker_waitForReboot(BackgroundWorker worker)
     {
-        Regex CD17_REDNOTICE = new("^#NVM VERSION ([^ ]+).*$");
-        Regex[] ANY_LINE = new[] { new Regex(".*") };
+        Regex VERSION_REPLY = new("^#NVM VERSION ([^ ]+).*$");
 
         // Counts failed polls. Both no reply and a non-matching reply count, and after 120 the
         // wait gives up.
@@ -181,7 +180,7 @@ internal class Page5yUpgradeCD : AbortableWizardPage
             {
                 ++restartTimeout;
             }
-            else if (CD17_REDNOTICE.Match(line).Success)
+            else if (VERSION_REPLY.Match(line).Success)
             {
                 // A version reply means the unit has come back up after reprogramming.
                 _context.Restarting = ActionState.Success;
