@@ -110,19 +110,12 @@ namespace UpgradeWizard
         private bool worker_startUpload(BackgroundWorker worker)
         {
             Regex failResponse = new Regex("^#NVM ERROR: ");
-            Regex sdmStartResponse = new Regex("^#NVM STARTDSPUPGRADE +([^ ]+)( +([^ ]+))?");
+            Regex startUpgradeResponse = new Regex("^#NVM STARTDSPUPGRADE +([^ ]+)( +([^ ]+))?");
             Regex[] modeResponses = new Regex[]
             {
-                sdmStartResponse,
+                startUpgradeResponse,
 				failResponse
             };
-            Regex[] expectedResponses = new Regex[]
-            {
-				new Regex(".*"),
-            };
-            MySerialPort port = _context.ComPort;
-            string product = _context.RawProductName;
-            string version = _context.FirmwareVersion;
 
             // Ensure the scripts are there
             string response = null;
@@ -142,7 +135,7 @@ namespace UpgradeWizard
             }
             else
             {
-                Match match = sdmStartResponse.Match(response);
+                Match match = startUpgradeResponse.Match(response);
                 // Only an explicit OK in the first token counts; an ERROR line or any other token
                 // leaves Reprogramming as Failed.
                 if (match.Success && match.Groups[1].Value == "OK")
@@ -182,8 +175,6 @@ namespace UpgradeWizard
                 commitCodeResponse,
 				failResponse
             };
-            MySerialPort port = _context.ComPort;
-
             long totalBytesSent = 0;
             ActionState uploadSuccess = ActionState.Pending;
 
@@ -351,8 +342,8 @@ namespace UpgradeWizard
             // line.
             Regex rebootResponse = new Regex("#NVM REBOOT[ ]+([^ ]+)");
             int loopCount = 0;
-            string serial = "";
-            string portList = "";
+            string productName = "";
+            string firmwareVersion = "";
 
             _context.ComPort.MyWriteLine("*NVM REBOOT\r");
             string response = readComPortUntil(worker, new Regex[] { 
@@ -394,7 +385,7 @@ namespace UpgradeWizard
                     response == null)
             {
 
-                response = pingForVersion(worker, new PingProgressValue(worker_pingProgress), 1, ref serial, ref portList);
+                response = pingForVersion(worker, new PingProgressValue(worker_pingProgress), 1, ref productName, ref firmwareVersion);
                 if (response != null)
                 {
                     _context.Restarting = ActionState.Success;
