@@ -136,8 +136,8 @@ namespace UpgradeWizard
 		private bool worker_establishComms(BackgroundWorker worker)
 		{
 			// Any line at all counts as a reply; up to 60 tries of 1 s each, about a minute.
-			Regex pingFail = new Regex(@".*");
-			Regex[] matches = { pingFail };
+			Regex anyLine = new Regex(@".*");
+			Regex[] matches = { anyLine };
 			int attempts				= 0;
 			string result				= null;
 
@@ -163,16 +163,15 @@ namespace UpgradeWizard
 
 		private bool worker_findIPAddress(BackgroundWorker worker)
 		{
-			Regex pingError = new Regex(@"^#NVM ERROR: ");
+			Regex failResponse = new Regex(@"^#NVM ERROR: ");
 			Regex getIP = new Regex(@"^#NVM GETIP[ ]+([^ ]+)");
-			Regex[] matches = { getIP, pingError };
-			MySerialPort reader		= _context.ComPort;
+			Regex[] matches = { getIP, failResponse };
 			string result				= null;
 
 			_currentAction = Resources.StreamerFindingIP;
 			worker.ReportProgress(0);
 
-			string val = configureRequiredMessages(worker);
+			configureRequiredMessages(worker);
 			var startTime = DateTime.Now;
 			Console.WriteLine("Starting to Ping at: " + startTime.ToString());
 			while(!worker.CancellationPending && _context.UnitiIP == null)
@@ -277,10 +276,9 @@ namespace UpgradeWizard
 
 		private bool worker_startUpload(BackgroundWorker worker)
 		{
-			Regex pingFail = new Regex(@"^#NVM ERROR: ");
+			Regex failResponse = new Regex(@"^#NVM ERROR: ");
 			Regex getSEDMPType = new Regex(@"^#NVM GETSEDMPTYPE[ ]+([^ ]+)");
-			Regex[] matches = { getSEDMPType, pingFail };
-			MySerialPort reader				= _context.ComPort;
+			Regex[] matches = { getSEDMPType, failResponse };
 			uint attempts						= 0;
 		
 			_currentAction = Resources.StreamerGetType;
@@ -722,7 +720,6 @@ namespace UpgradeWizard
 			worker.ReportProgress(100);
 
 			int tries = 0;
-			result = null;
 			// Up to 5 tries until configureRequiredMessages returns non-null.
 			while (tries++ < 5 && result == null && !worker.CancellationPending)
 			{
@@ -785,14 +782,14 @@ namespace UpgradeWizard
 			// The expected reply is the command with * turned into # and the CR dropped, e.g.
 			// "#NVM REBOOT OK"; the command text goes into the pattern unescaped.
 			Regex restartResult = new Regex(command.Replace("*NVM", "#NVM").Replace("\r", "") + @"[ ]+([^ ]+).*");
-			Regex[] dfts = { restartResult, new Regex(@"#NVM ERROR: .*") };
+			Regex[] restartResponses = { restartResult, new Regex(@"#NVM ERROR: .*") };
 			int loopCount						= 0;
-			string hardwareVersionString		= "";
-			string softwareVersionString		= "";
+			string productName					= "";
+			string firmwareVersion				= "";
 			string result						= null;
 
 			_context.ComPort.MyWriteLine(command);
-			result = readComPortUntil(worker, dfts, 1000);
+			result = readComPortUntil(worker, restartResponses, 1000);
 			// No reply is treated as a possible reboot; only a reply other than OK or REBOOTING
 			// fails.
 			if (result == null)
@@ -826,7 +823,7 @@ namespace UpgradeWizard
 				_context.Restarting == ActionState.Pending &&
 				result == null)
 			{
-				result						= pingForVersion(worker, new BaseWizardPage.PingProgressValue(worker_pingProgress), 1, ref hardwareVersionString, ref softwareVersionString);
+				result						= pingForVersion(worker, new BaseWizardPage.PingProgressValue(worker_pingProgress), 1, ref productName, ref firmwareVersion);
 				if(result != null)
 				{
 					_context.Restarting		= ActionState.Success;
